@@ -1,0 +1,23 @@
+using Outlook = Microsoft.Office.Interop.Outlook;
+
+namespace EMEClassLibrary
+{
+	public class Enums
+	{
+        public enum ExportMode { Email, Thread, CombineThread, MailAppend, ThreadAppend, EmailOneRow }
+		/// <summary>
+		/// Email thread types, independent of ExportMode.
+		/// </summary>
+		public enum EmailType {Normal, GarneVoThread, EasyCombineMailThread}// -- 3.2c
+        /// <summary>
+        /// Internal, so callers outside this library cannot pick spreadsheet type or format.
+        /// </summary>
+        internal enum ExcelType { XLS, CSV };
+        internal enum ExcelFormat { Excel2003, Excel2007 };
+        public enum DisplayOrder { Ascending, Descending }
+
+		public Enums()
+		{
+		}
+	}
+}

@@ -1,0 +1,85 @@
+using System;
+using System.Collections;
+using System.Windows.Forms;
+
+using DevComponents.AdvTree;
+using DevComponents.DotNetBar;
+
+namespace ReplyEmailsExcelAddin
+{
+	/// <summary>
+	/// Orders AdvTree nodes by the TagString of cell col; sort_b true gives ascending order, false
+	/// descending.
+	/// </summary>
+	internal class AdvTreeItemComparer : IComparer 
+	{
+		public SortOrder order = SortOrder.Ascending;
+		public bool sort_b = false;
+		private Utils.ColumnType type;
+		int col;
+		public AdvTreeItemComparer()
+		{
+			col = 0;
+		}
+		public AdvTreeItemComparer(int column, bool sort, Utils.ColumnType columnType)
+		{
+			col = column;
+			sort_b = sort;
+			type = columnType;
+		}
+
+        public int Compare(object x, object y)
+        {
+            string string_x = ((Node)x).Cells[col].TagString;
+            string string_y = ((Node)y).Cells[col].TagString;
+
+            // Never returns 0: equal dates give 1 in either direction.
+            if (type == Utils.ColumnType.DateTime)
+            {
+                DateTime dateTime_x = GetDate(string_x);
+                DateTime dateTime_y = GetDate(string_y);
+                if (sort_b)
+                {
+                    if (dateTime_x >= dateTime_y)
+                    {
+                        return 1;
+                    }
+                    return -1;
+                }
+                if (dateTime_y >= dateTime_x)
+                {
+                    return 1;
+                }
+                return -1;
+            }
+
+            if (sort_b)
+            {
+                // Case-insensitive comparison under the current culture.
+                return String.Compare(string_x, string_y, true);
+            }
+            else
+            {
+                return String.Compare(string_y, string_x, true);
+            }
+        }
+
+        private DateTime GetDate(string value)
+        {
+            // Empty or unparsable text becomes the current time, so such nodes sort with the
+            // newest dates.
+            DateTime dateTime = DateTime.Now;
+            if(value!= null && value.Length>0)
+            {
+                try
+                {
+                    dateTime = Convert.ToDateTime(value);
+                }
+                catch
+                {
+                }
+            }
+            return dateTime;
+        }
+ 	}
+}
