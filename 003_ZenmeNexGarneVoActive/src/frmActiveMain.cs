@@ -498,7 +498,7 @@ namespace ZenmeNex.GarneVo.Active
             return true;
         }
 
-        private bool CheckIsActive()
+        internal bool CheckIsActive()
         {
             string strKey = mstrActiveRegKey;
 
@@ -591,7 +591,7 @@ namespace ZenmeNex.GarneVo.Active
             try
             {
                 //貼上
-                if (e.Control && e.KeyValue == 86)
+                if (e.Control && e.KeyCode == Keys.V)
                 {
                     if (Clipboard.GetText().Trim().Replace("-","").Length == 25)
                     { 
