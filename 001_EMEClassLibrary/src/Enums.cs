@@ -15,6 +15,10 @@ namespace EMEClassLibrary
         internal enum ExcelType { XLS, CSV };
         internal enum ExcelFormat { Excel2003, Excel2007 };
         public enum DisplayOrder { Ascending, Descending }
+        /// <summary>
+        /// Export methods as stored in the registry; ExportMail branches on these values.
+        /// </summary>
+        public enum EmailExportMode { EmailExportSmart = 0, ManualExport = 1, EmailExportSmartMultiFile = 2, OneFilePerMail = 5 }
 
 		public Enums()
 		{

@@ -28,25 +28,27 @@ namespace Microsoft.Office.Interop.Outlook
         internal string OwnerAddress = "";
         internal readonly List<MAPIFolder> Folders = new List<MAPIFolder>();
 
-        /// <summary>The mailbox named by the setting, loaded once per process.</summary>
+        /// <summary>The process's explorer and inspectors, which the host's windows drive.</summary>
+        internal ExplorerClass Explorer;
+        internal Inspectors Inspectors = new Inspectors();
+
+        /// <summary>The mailbox named by the setting, loaded once per process and path.</summary>
         internal static Mailbox Current
         {
             get
             {
                 lock (sync)
                 {
-                    if (current == null)
+                    string path = Environment.GetEnvironmentVariable("OUTLOOK_MAILBOX");
+                    if (string.IsNullOrEmpty(path))
                     {
-                        string path = Environment.GetEnvironmentVariable("OUTLOOK_MAILBOX");
-                        if (string.IsNullOrEmpty(path))
-                        {
-                            using (RegistryKey key = Registry.CurrentUser.OpenSubKey(SettingKey))
-                                path = key == null ? null : key.GetValue("Mailbox") as string;
-                        }
-                        if (string.IsNullOrEmpty(path) || !File.Exists(path))
-                            throw new InvalidOperationException("No mailbox file: set OUTLOOK_MAILBOX or HKCU\\" + SettingKey + " Mailbox.");
-                        current = Load(path);
+                        using (RegistryKey key = Registry.CurrentUser.OpenSubKey(SettingKey))
+                            path = key == null ? null : key.GetValue("Mailbox") as string;
                     }
+                    if (string.IsNullOrEmpty(path) || !File.Exists(path))
+                        throw new InvalidOperationException("No mailbox file: set OUTLOOK_MAILBOX or HKCU\\" + SettingKey + " Mailbox.");
+                    if (current == null || current.Path != path)
+                        current = Load(path);
                     return current;
                 }
             }
@@ -55,14 +57,10 @@ namespace Microsoft.Office.Interop.Outlook
         /// <summary>Makes path the mailbox of this process and of the processes started after it.</summary>
         internal static void Use(string path)
         {
-            lock (sync)
-            {
-                path = System.IO.Path.GetFullPath(path);
-                using (RegistryKey key = Registry.CurrentUser.CreateSubKey(SettingKey))
-                    key.SetValue("Mailbox", path);
-                Environment.SetEnvironmentVariable("OUTLOOK_MAILBOX", path);
-                current = Load(path);
-            }
+            path = System.IO.Path.GetFullPath(path);
+            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(SettingKey))
+                key.SetValue("Mailbox", path);
+            Environment.SetEnvironmentVariable("OUTLOOK_MAILBOX", path);
         }
 
         internal MAPIFolder Folder(string type)

@@ -39,8 +39,6 @@ namespace Microsoft.Office.Interop.Outlook
     public class Application
     {
         private static readonly object sync = new object();
-        private static ExplorerClass explorer;
-        private static Inspectors inspectors;
 
         public Application()
         {
@@ -51,25 +49,18 @@ namespace Microsoft.Office.Interop.Outlook
         /// <summary>The explorer (main window) of this process.</summary>
         public Explorer ActiveExplorer()
         {
+            Mailbox box = Mailbox.Current;
             lock (sync)
             {
-                if (explorer == null)
-                    explorer = new ExplorerClass(Mailbox.Current.Folder("Inbox") ?? Mailbox.Current.Folders.FirstOrDefault());
-                return explorer;
+                if (box.Explorer == null)
+                    box.Explorer = new ExplorerClass(box.Folder("Inbox") ?? box.Folders.FirstOrDefault());
+                return box.Explorer;
             }
         }
 
         public Inspectors Inspectors
         {
-            get
-            {
-                lock (sync)
-                {
-                    if (inspectors == null)
-                        inspectors = new Inspectors();
-                    return inspectors;
-                }
-            }
+            get { return Mailbox.Current.Inspectors; }
         }
 
         public NameSpace Session
