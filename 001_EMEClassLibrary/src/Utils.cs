@@ -656,7 +656,7 @@ namespace EMEClassLibrary
         /// </summary>
         public static void Buy()
         {
-            Process.Start(GetApplicationSetting("buyNow"));
+            OpenInBrowser(GetApplicationSetting("buyNow"));
         }
 
         /// <summary>
@@ -672,7 +672,22 @@ namespace EMEClassLibrary
         /// </summary>
         public static void OpenHelp()
         {
-            Process.Start(GetApplicationPath() + "Help.html");
+            OpenInBrowser(GetApplicationPath() + "Help.html");
+        }
+
+        /// <summary>
+        /// Opens a page as the desktop opens it: Windows by itself, other systems through xdg-open.
+        /// </summary>
+        private static void OpenInBrowser(string target)
+        {
+            if (Environment.OSVersion.Platform == PlatformID.Unix)
+            {
+                Process.Start("xdg-open", "\"" + target + "\"");
+            }
+            else
+            {
+                Process.Start(target);
+            }
         }
 
         /// <summary>

@@ -9,7 +9,7 @@ using Microsoft.Office.Interop.Outlook;
 using Extensibility;
 
 using EMEClassLibrary;
-using EMEClassLibrary.Enums;
+using static EMEClassLibrary.Enums;
 
 using ZenmeNex.GarneVo.Active;
 
@@ -404,7 +404,8 @@ namespace EMEOLAddin
     {
       try
       {
-        if (obj == null) return;
+        // Only COM wrappers hold references to release.
+        if (obj == null || !System.Runtime.InteropServices.Marshal.IsComObject(obj)) return;
         // ReleaseComObject returns the remaining count, so looping to zero drops every reference
         // held by this wrapper. Any other managed use of the same object afterwards throws
         // InvalidComObjectException.
@@ -454,15 +455,15 @@ namespace EMEOLAddin
 					return;
 				}
         string StoreID = olApplication.ActiveExplorer().CurrentFolder.StoreID;
-        // Combined-conversation folders pass the temp path and the combinedConversationMailItem
-        // type; other folders pass an empty path and EmailType.none.
+        // Combined-conversation folders pass the temp path and the EasyCombineMailThread type;
+        // other folders pass an empty path and EmailType.Normal.
         if (Utils.CurrentFolderIsCombinedConversationsFolder(folder.CurrentFolder.FullFolderPath, folder.CurrentFolder.StoreID))
         {
-          Export.DoExport(ExportMode.appendCurrentEmailContentToCurrentWorkbook, Path.GetTempPath(), StoreID, EmailType.combinedConversationMailItem);
+          Export.DoExport(ExportMode.MailAppend, Path.GetTempPath(), StoreID, EmailType.EasyCombineMailThread);
         }
         else
         {
-          Export.DoExport(ExportMode.exportNoAttachment, "", StoreID, EmailType.none);
+          Export.DoExport(ExportMode.ThreadAppend, "", StoreID, EmailType.Normal);
         }
 			}
 			catch(Exception ex)
@@ -495,11 +496,11 @@ namespace EMEOLAddin
         string StoreID = olApplication.ActiveExplorer().CurrentFolder.StoreID;
         if (Utils.CurrentFolderIsCombinedConversationsFolder(folder.CurrentFolder.FullFolderPath, folder.CurrentFolder.StoreID))
         {
-          Export.DoExport(ExportMode.oneRowOneEmailMode, Path.GetTempPath(), StoreID, EmailType.combinedConversationMailItem);
+          Export.DoExport(ExportMode.EmailOneRow, Path.GetTempPath(), StoreID, EmailType.EasyCombineMailThread);
         }
         else
         {
-          Export.DoExport(ExportMode.oneRowOneEmailMode, "", StoreID, EmailType.none);
+          Export.DoExport(ExportMode.EmailOneRow, "", StoreID, EmailType.Normal);
         }
       }
       catch (Exception ex)

@@ -8,7 +8,7 @@ using Microsoft.Office.Core;
 using Microsoft.Office .Interop.Outlook;
 
 using EMEClassLibrary;
-using EMEClassLibrary.Enums;
+using static EMEClassLibrary.Enums;
 
 using ZenmeNex.GarneVo.Active;
 
@@ -31,6 +31,17 @@ namespace EMEOLAddin
     private string mStoreID;
 
     public event EventHandler<CloseInspectorEventArg> CloseInspectorEventHandler;
+
+		/// <summary>
+		/// Follows one mail window. Its ID is the mail's entry ID.
+		/// </summary>
+		public NewInspector(Inspector inspector)
+		{
+			olInspector = (InspectorClass)inspector;
+			MailItem mail = olInspector.CurrentItem as MailItem;
+			id = (mail != null && mail.EntryID != null) ? mail.EntryID : Guid.NewGuid().ToString();
+			olInspector.InspectorEvents_Event_Close += new InspectorEvents_CloseEventHandler(olInspector_InspectorEvents_Event_Close);
+		}
 
 		#region Property
 
@@ -80,6 +91,35 @@ namespace EMEOLAddin
     }
 
 		/// <summary>
+		/// Adds the "ExportToExcel" toolbar with Export and Append to the mail window; false when
+		/// the window shows no mail or the toolbar cannot be added.
+		/// </summary>
+		public bool AddToolbar()
+		{
+			try
+			{
+				if (!(olInspector.CurrentItem is MailItem))
+					return false;
+				mailToolbar = olInspector.CommandBars.Add("ExportToExcel", MsoBarPosition.msoBarTop, false, true);
+				mailToolbarExportToExcel = (CommandBarButton)mailToolbar.Controls.Add(MsoControlType.msoControlButton, Type.Missing, Type.Missing, Type.Missing, true);
+				mailToolbarExportToExcel.Caption = PublicFunction.GetMessage("menuExportToExcel");
+				mailToolbarExportToExcel.TooltipText = PublicFunction.GetMessage("menuExportToExcel");
+				mailToolbarExportToExcel.Click += new _CommandBarButtonEvents_ClickEventHandler(mailToolbarExportToExcel_Click);
+				mailToolbarAppendToExcel = (CommandBarButton)mailToolbar.Controls.Add(MsoControlType.msoControlButton, Type.Missing, Type.Missing, Type.Missing, true);
+				mailToolbarAppendToExcel.Caption = PublicFunction.GetMessage("menuAppendToExcel");
+				mailToolbarAppendToExcel.TooltipText = PublicFunction.GetMessage("menuAppendToExcel");
+				mailToolbarAppendToExcel.Click += new _CommandBarButtonEvents_ClickEventHandler(mailToolbarAppendToExcel_Click);
+				mailToolbar.Visible = true;
+				return true;
+			}
+			catch (System.Exception ex)
+			{
+				Utils.ShowError(ex);
+				return false;
+			}
+		}
+
+		/// <summary>
 		/// Hàm xoá thanh toolbar
 		/// </summary>
 		public void RemoveToolbar()
@@ -114,7 +154,7 @@ namespace EMEOLAddin
 
 				object selectedObject = olInspector.CurrentItem;
         // Unlike the export handler, errors here are rethrown rather than shown.
-        Export.DoExport(ItemsList, ExportMode.appendCurrentEmailContentToCurrentWorkbook, Path.GetTempPath(), mStoreID);
+        Export.DoExport(ItemsList, ExportMode.MailAppend, Path.GetTempPath(), mStoreID);
       }
 			catch
 			{
@@ -135,7 +175,7 @@ namespace EMEOLAddin
 				object selectedObject = olInspector.CurrentItem;
         // mStoreID is the store of the explorer's folder at the moment the inspector opened, as
         // set by the owner.
-        Export.DoExport(ItemsList, ExportMode.oneRowOneEmailMode, Path.GetTempPath(), mStoreID);
+        Export.DoExport(ItemsList, ExportMode.EmailOneRow, Path.GetTempPath(), mStoreID);
 			}
       catch (System.Exception ex)
       {

@@ -5,7 +5,7 @@ using System.Drawing.Printing;
 using System.Windows.Forms;
 
 using EMEClassLibrary;
-using EMEClassLibrary.Enums;
+using static EMEClassLibrary.Enums;
 
 
 namespace EMEOLAddin

@@ -1,13 +1,13 @@
 // Stand-in for Excel's main window: the open workbooks' sheets as read-only grids, one tab per
-// sheet, under the menu bar and toolbars of the Application's command bars. It runs on a thread
-// of its own, since Visible may be set from a worker thread, and redraws when a workbook changes.
-// Closing it quits that Excel.
+// sheet, under the menu bar and toolbars of the Application's command bars. Visible may be set from
+// a worker thread: the window then opens on the thread of the program's open window, else on the
+// calling thread, whose message loop must run. It redraws when a workbook changes; closing it
+// quits that Excel.
 using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Globalization;
 using System.Linq;
-using System.Threading;
 using System.Windows.Forms;
 
 namespace Microsoft.Office.Interop.Excel
@@ -15,7 +15,6 @@ namespace Microsoft.Office.Interop.Excel
     internal class ExcelWindow : Form
     {
         private static readonly Dictionary<Application, ExcelWindow> windows = new Dictionary<Application, ExcelWindow>();
-        private static Control dispatcher;
 
         private readonly Application application;
         private readonly TabControl tabs = new TabControl { Dock = DockStyle.Fill };
@@ -63,30 +62,14 @@ namespace Microsoft.Office.Interop.Excel
                 Run(() => window.Close());
         }
 
-        /// <summary>Runs the action on the windows' thread, starting it the first time.</summary>
+        /// <summary>Runs the action on the thread of the program's open window, if there is one.</summary>
         private static void Run(Action action)
         {
-            lock (windows)
-            {
-                if (dispatcher == null)
-                {
-                    ManualResetEvent ready = new ManualResetEvent(false);
-                    Thread thread = new Thread(() =>
-                    {
-                        dispatcher = new Control();
-                        dispatcher.CreateControl();
-                        IntPtr handle = dispatcher.Handle;
-                        ready.Set();
-                        System.Windows.Forms.Application.Run();
-                    });
-                    thread.IsBackground = true;
-                    thread.SetApartmentState(ApartmentState.STA);
-                    thread.Name = "Excel";
-                    thread.Start();
-                    ready.WaitOne();
-                }
-            }
-            dispatcher.Invoke(action);
+            Form owner = System.Windows.Forms.Application.OpenForms.Cast<Form>().FirstOrDefault(f => !(f is ExcelWindow) && f.IsHandleCreated);
+            if (owner != null && owner.InvokeRequired)
+                owner.Invoke(action);
+            else
+                action();
         }
 
         private void Redraw()

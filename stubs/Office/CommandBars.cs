@@ -281,10 +281,6 @@ namespace Microsoft.Office.Core
             set { owner.Ui(() => Item.Available = value); }
         }
 
-        public string Tag { get; set; }
-
-        public bool BeginGroup { get; set; }
-
         public void Delete(object Temporary = null)
         {
             parent.Remove(this);
