@@ -52,7 +52,8 @@ namespace Tests.Helpers
 
         public static string Mail(string id, string fromName, string fromAddress, string to, string subject, string sent, string html, params string[] attachments)
         {
-            string recipients = string.Concat(to.Split(';').Select(t => "<To Name=\"\" Address=\"" + t.Trim() + "\"/>"));
+            // A recipient without "@" is known by name only.
+            string recipients = string.Concat(to.Split(';').Select(t => t.Contains("@") ? "<To Name=\"\" Address=\"" + t.Trim() + "\"/>" : "<To Name=\"" + t.Trim() + "\" Address=\"\"/>"));
             string files = string.Concat(attachments.Select(a => "<Attachment FileName=\"" + a + "\">" + Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes("content of " + a)) + "</Attachment>"));
             return "<Mail EntryID=\"" + id + "\" Subject=\"" + SecurityElement.Escape(subject) + "\" SenderName=\"" + fromName + "\" SenderAddress=\"" + fromAddress + "\" SentOn=\"" + sent + "\">" +
                 recipients + "<HTMLBody>" + SecurityElement.Escape(html) + "</HTMLBody>" + files + "</Mail>";
