@@ -54,17 +54,7 @@ namespace EMELib
             {
                 return;
             }
-            string[,] result = new string[messages.Count, 7];
-            for (int i = 0; i < messages.Count; i++)
-            {
-                Message m = messages[i];
-                string[] row = { m.Hash, m.From, m.To, m.Cc, m.Date, m.Subject, m.Body };
-                for (int j = 0; j < row.Length; j++)
-                {
-                    result[i, j] = row[j];
-                }
-            }
-            sections = result;
+            sections = Table(messages, m => new[] { m.Hash, m.From, m.To, m.Cc, m.Date, m.Subject, m.Body });
         }
 
         /// <summary>
@@ -141,18 +131,23 @@ namespace EMELib
         public int EMEApi_GetSbmInfor(string path, ref object messages)
         {
             List<Message> thread = Read(path);
-            string[,] result = new string[thread.Count, 7];
-            for (int i = 0; i < thread.Count; i++)
+            messages = Table(thread, m => new[] { m.EntryID, m.Subject, m.Date, m.From, m.To, m.Cc, m.Attachments });
+            return thread.Count;
+        }
+
+        /// <summary>One row of seven fields per message.</summary>
+        private static string[,] Table(List<Message> messages, Func<Message, string[]> fields)
+        {
+            string[,] table = new string[messages.Count, 7];
+            for (int i = 0; i < messages.Count; i++)
             {
-                Message m = thread[i];
-                string[] row = { m.EntryID, m.Subject, m.Date, m.From, m.To, m.Cc, m.Attachments };
+                string[] row = fields(messages[i]);
                 for (int j = 0; j < row.Length; j++)
                 {
-                    result[i, j] = row[j];
+                    table[i, j] = row[j];
                 }
             }
-            messages = result;
-            return thread.Count;
+            return table;
         }
 
         #region Split

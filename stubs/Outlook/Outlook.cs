@@ -170,11 +170,6 @@ namespace Microsoft.Office.Interop.Outlook
             get { return items.Count; }
         }
 
-        public object this[object Index]
-        {
-            get { return items[Convert.ToInt32(Index) - 1]; }
-        }
-
         public IEnumerator GetEnumerator()
         {
             return items.GetEnumerator();

@@ -230,11 +230,6 @@ namespace Redemption
             this.recipients = recipients;
         }
 
-        public int Count
-        {
-            get { return recipients.Count; }
-        }
-
         public IEnumerator GetEnumerator()
         {
             return recipients.Select(r => new RDORecipient(r)).ToList().GetEnumerator();
@@ -275,11 +270,6 @@ namespace Redemption
         internal RDOAttachments(MailItem mail)
         {
             this.mail = mail;
-        }
-
-        public int Count
-        {
-            get { return mail.AttachmentList.Count; }
         }
 
         /// <summary>Copies an attachment (by value) into this message at the 1-based Position.</summary>
