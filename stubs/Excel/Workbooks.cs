@@ -306,10 +306,10 @@ namespace Microsoft.Office.Interop.Excel
             get { return List.Count; }
         }
 
-        /// <summary>A sheet by 1-based position or by name.</summary>
+        /// <summary>A sheet by 1-based position.</summary>
         public object this[object Index]
         {
-            get { return Index is string ? List.First(s => s.Name == (string)Index) : List[Convert.ToInt32(Index) - 1]; }
+            get { return List[Convert.ToInt32(Index) - 1]; }
         }
 
         /// <summary>A new blank sheet after After (or before Before), else at the end.</summary>
@@ -373,7 +373,7 @@ namespace Microsoft.Office.Interop.Excel
 
         public CustomProperty this[object Index]
         {
-            get { return Index is string ? List.First(p => p.Name == (string)Index) : List[Convert.ToInt32(Index) - 1]; }
+            get { return List[Convert.ToInt32(Index) - 1]; }
         }
 
         public CustomProperty Add(string Name, object Value)
