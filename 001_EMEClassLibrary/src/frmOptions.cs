@@ -91,9 +91,8 @@ namespace EMEClassLibrary
             InitializeComponent();
             this.CancelButton = btnCancel;
             this.AcceptButton = btnOK;
-            // With these DialogResults set, clicking either button ends a modal ShowDialog once
-            // the Click handler returns.
-            this.btnOK.DialogResult = DialogResult.OK;
+            // Cancel ends a modal ShowDialog through its DialogResult. OK closes the dialog itself,
+            // and only once the options are saved.
             this.btnCancel.DialogResult = DialogResult.Cancel;
         }
 
@@ -110,7 +109,6 @@ namespace EMEClassLibrary
             InitializeComponent();
             this.CancelButton = btnCancel;
             this.AcceptButton = btnOK;
-            this.btnOK.DialogResult = DialogResult.OK;
             this.btnCancel.DialogResult = DialogResult.Cancel;
 
         }
@@ -525,7 +523,8 @@ namespace EMEClassLibrary
             catch (Exception ex)
             {
                 // Mark the export result as cancelled so a failed save is never returned as OK; a
-                // later successful OK overwrites it.
+                // later successful OK overwrites it. The dialog stays open, so the user can
+                // correct the value and press OK again.
                 exportDialogResult.DialogResult = DialogResult.Cancel;
                 mlogger.Error(ex.Message, ex);
                 Utils.ShowError(ex);

@@ -46,5 +46,29 @@ namespace Tests.Library
             Assert.True(multiFile);
             Assert.Equal(folder + "\\", shownFolder);
         }
+
+        [Fact]
+        public void AFailedSaveKeepsTheDialogOpenSoTheUserCanCorrectItAndPressOkAgain()
+        {
+            string folder = box.Folder + "\\again";
+            bool openAfterError = false;
+            ModalDriver driver = ModalDriver.Run(() => new frmOptions().ShowDialog(),
+                ModalDriver.On<frmOptions>(f =>
+                {
+                    ModalDriver.Field<TextBox>(f, "txtExcelSaveFolder").Text = "";
+                    ModalDriver.Field<Button>(f, "btnOK").PerformClick();
+                }),
+                ModalDriver.CloseMessageBox(),
+                ModalDriver.On<frmOptions>(f =>
+                {
+                    openAfterError = true;
+                    ModalDriver.Field<TextBox>(f, "txtExcelSaveFolder").Text = folder;
+                    ModalDriver.Field<Button>(f, "btnOK").PerformClick();
+                }));
+
+            Assert.Single(driver.Messages);
+            Assert.True(openAfterError);
+            Assert.Equal(folder + "\\", Utils.GetExcelSaveFolder(false));
+        }
     }
 }
