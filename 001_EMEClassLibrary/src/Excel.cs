@@ -366,11 +366,12 @@ namespace EMEClassLibrary
 
                                 Array bodyContentArray = replacedBodys as Array;
 
-                                // A failed split ends the whole export without saving the
-                                // workbook.
+                                // A mail the engine cannot split is left out, and the export
+                                // goes on with the next one.
                                 if (bodyContentArray == null)
                                 {
-                                    return "";
+                                    currentProcess++;
+                                    continue;
                                 }
 
                                 string attNames = "";
@@ -1053,6 +1054,14 @@ namespace EMEClassLibrary
         {
             try
             {
+                // Characters that Windows does not allow in file names, the backslash among them,
+                // are replaced with spaces, so the name stays inside parentPath. This happens
+                // before the existence check, so the cleaned name is the one checked.
+                fileName = Regex.Replace(fileName, "[/\\\\|?*:<>\"\t]", " ");
+                // Brackets and several symbols are removed outright, because the name is also used
+                // in hyperlink targets.
+                fileName = fileName.Replace("[", "").Replace("]", "").Replace("+", "").Replace("{", "").Replace("}", "").Replace("(", "").Replace(")", "").Replace("@", "").Replace("%", "").Replace("^", "").Replace("#", "").Replace("$", "");
+
                 string fileNameWithoutExtension = "";
                 string fileNameExtension = "";
 
@@ -1074,9 +1083,8 @@ namespace EMEClassLibrary
                 if ((parentPath.Length + fileName.Length + 1) > 245)
                 {
                     // For example, with a 200-character folder the base name is cut to 45
-                    // characters. The cut can fail when the base name is already shorter than
-                    // that.
-                    fileNameWithoutExtension = fileNameWithoutExtension.Substring(0, 245 - parentPath.Length);
+                    // characters. A base name already shorter than that is kept whole.
+                    fileNameWithoutExtension = fileNameWithoutExtension.Substring(0, Math.Min(fileNameWithoutExtension.Length, 245 - parentPath.Length));
                     if (fileNameExtension.Length > 0)
                     {
                         destinationFileName = fileNameWithoutExtension + "." + fileNameExtension;
@@ -1104,19 +1112,6 @@ namespace EMEClassLibrary
                     }
 
                     ++i;
-                }
-                if (destinationFileName != null)
-                {
-                    // Characters that Windows does not allow in file names are replaced with
-                    // spaces. This happens after the existence check, so the cleaned name is not
-                    // checked again.
-                    destinationFileName = Regex.Replace(destinationFileName, "[/\\|?*:<>\"\t]", " ");
-                }
-                if (destinationFileName != null)
-                {
-                    // Brackets and several symbols are removed outright, because the name is also
-                    // used in hyperlink targets.
-                    destinationFileName = destinationFileName.Replace("[", "").Replace("]", "").Replace("+", "").Replace("{", "").Replace("}", "").Replace("(", "").Replace(")", "").Replace("@", "").Replace("%", "").Replace("^", "").Replace("#", "").Replace("$", "");
                 }
 
                 return destinationFileName;
@@ -1344,9 +1339,10 @@ namespace EMEClassLibrary
             {
                 if (subject != null)
                 {
-                    // The "RE:"/"FW:" style prefixes, including the Chinese forms and the
-                    // full-width colon, are removed so that replies group under the same subject.
-                    Regex reg = new Regex("(转发|回复|FW|RE|答复|FWd)[\\s]*[:：](.*)", (RegexOptions.IgnoreCase | RegexOptions.Singleline));
+                    // The "RE:"/"FW:" style prefix at the start, including the Chinese forms and
+                    // the full-width colon, is removed so that replies group under the same
+                    // subject.
+                    Regex reg = new Regex("^(转发|回复|FW|RE|答复|FWd)[\\s]*[:：](.*)", (RegexOptions.IgnoreCase | RegexOptions.Singleline));
                     System.Text.RegularExpressions.Match match = reg.Match(subject.Trim());
                     if ((match != null) && (match.Success))
                     {
@@ -1776,7 +1772,9 @@ namespace EMEClassLibrary
 
                 if (doc != null)
                 {
-                    string xPath = "Participants/Participant[@Address='" + address + "']";
+                    // An address that holds an apostrophe is put between double quotes.
+                    string quote = (address != null && address.Contains("'")) ? "\"" : "'";
+                    string xPath = "Participants/Participant[@Address=" + quote + address + quote + "]";
                     element = doc.SelectSingleNode(xPath) as XmlElement;
                 }
                 return element;
@@ -2054,7 +2052,8 @@ namespace EMEClassLibrary
 
                                 if (bodyContentArray == null)
                                 {
-                                    return "";
+                                    currentProcess++;
+                                    continue;
                                 }
 
                                 string attNames = "";
@@ -2875,7 +2874,7 @@ namespace EMEClassLibrary
                                         bool isDownloadAttachment,
                                         bool wrapText, 
                                         int currentRowIndex,
-                                        int attachmentCount,
+                                        ref int attachmentCount,
                                         Enums.DisplayOrder order)
         {
             try
@@ -2958,8 +2957,8 @@ namespace EMEClassLibrary
                                     {
                                         allAttachemntsName = GetAllAttachmentNames(doc, originalHtmlBody);
                                         int count = GetAttachmentCount(allAttachemntsName);
-                                        // attachmentCount is passed by value here, so the maximum
-                                        // worked out in this method does not reach the caller.
+                                        // The maximum goes back to the caller, which sizes the
+                                        // attachment columns and header with it.
                                         if (attachmentCount < count)
                                         {
                                             attachmentCount = count;
@@ -3434,7 +3433,7 @@ namespace EMEClassLibrary
                             isDownloadAttachment,
                             wrapText,
                             currentRowIndex,
-                            attachCount,
+                            ref attachCount,
                             order);
 
                         currentProcess++;
@@ -3726,10 +3725,12 @@ namespace EMEClassLibrary
 
         /// <summary>
         /// Selecting B2 before freezing keeps row 1 and column A fixed; column A is hidden by
-        /// InitSheet.
+        /// InitSheet. The sheet is activated first: only the active sheet's cells can be selected,
+        /// and the window freezes the active sheet.
         /// </summary>
         private static void FreezeFirstRowinWindow(Microsoft.Office.Interop.Excel.Application oeApplication, Worksheet sheet)
         {
+            sheet.Activate();
             sheet.get_Range("B2", Type.Missing).Select();
             oeApplication.ActiveWindow.FreezePanes=true;
         }

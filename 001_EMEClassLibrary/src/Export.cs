@@ -16,8 +16,8 @@ namespace EMEClassLibrary
 				if (Utils.ExortStarting)
 					return;
 
-				// The flag is set here and never cleared in this method, so the worker must reset
-				// it when the export ends or every later call returns early.
+				// The flag is set here and cleared here only when starting fails, so the worker must
+				// reset it when the export ends or every later call returns early.
 				Utils.ExortStarting = true;
 
 				//  Check license
@@ -37,6 +37,7 @@ namespace EMEClassLibrary
             }
             catch
             {
+                Utils.ExortStarting = false;
                 throw;
             }
         }
@@ -74,6 +75,7 @@ namespace EMEClassLibrary
             }
             catch
             {
+                Utils.ExortStarting = false;
                 throw;
             }
         }

@@ -219,12 +219,13 @@ namespace EMEClassLibrary
                 finally
                 {
                     // A cancelled run, or one with the open-file flag cleared, closes Excel.
-                    // Otherwise Excel is shown, and progress is reported at 98 and then at 100.
+                    // Otherwise Excel, when it was created, is shown, and progress is reported at
+                    // 98 and then at 100.
                     if (e.Cancel || !Utils.GetExcelOpenFileFlag())
                     {
                         Utils.NormalCloseExcel(excelApp);
                     }
-                    else
+                    else if (excelApp != null)
                     {
                         Utils.ReportProgress(exportBackgroundWorker, 98, Utils.GetMessage("message008"), "");
                         excelApp.Visible = true;
@@ -267,13 +268,13 @@ namespace EMEClassLibrary
                 }
                 finally
                 {
-                    // Close on cancel or when the flag is cleared. Otherwise show Excel with the
-                    // final progress steps.
+                    // Close on cancel or when the flag is cleared. Otherwise show Excel, when it
+                    // was created, with the final progress steps.
                     if (e.Cancel || !Utils.GetExcelOpenFileFlag())
                     {
                         Utils.NormalCloseExcel(excelApp);
                     }
-                    else
+                    else if (excelApp != null)
                     {
                         Utils.ReportProgress(exportBackgroundWorker, 98, Utils.GetMessage("message008"), "");
                         excelApp.Visible = true;
@@ -501,9 +502,10 @@ namespace EMEClassLibrary
                         {
                             olFolder = olMailItem.Parent as Microsoft.Office.Interop.Outlook.MAPIFolder;
                         }
-                        // Unlike the Selection overload, no code is set on the RDO item before its
-                        // fields are read.
                         rdoMailItem = redemptionSession.GetMessageFromID(olMailItem.EntryID, olFolder.StoreID, 16);
+                        // As in the Selection overload, the code is set on the RDO item before its
+                        // fields are read.
+                        Utils.SetRDOMailCode(rdoMailItem);
                         int count_aem = 0;
                         string path = "";
                         string retValue = "";

@@ -42,7 +42,7 @@ namespace ReplyEmailsExcelAddin
     {
         // The export's own subject rule (one reply or forward prefix removed), so that a row's
         // subject finds its mail in ParticipantAndEmailMap.xml.
-        private static readonly Regex ReplyPrefix = new Regex("(转发|回复|FW|RE|答复|FWd)[\\s]*[:：](.*)", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+        private static readonly Regex ReplyPrefix = new Regex("^\\s*(转发|回复|FW|RE|答复|FWd)[\\s]*[:：](.*)", RegexOptions.IgnoreCase | RegexOptions.Singleline);
         private static readonly Regex AddressPattern = new Regex(@"[\w.+'-]+@[\w-]+(\.[\w-]+)+");
 
         /// <summary>

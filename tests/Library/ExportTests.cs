@@ -34,7 +34,8 @@ namespace Tests.Library
                 + Quote("Alice Green", "alice@example.com", "Monday, March 2, 2026 9:00 AM", "Carol White", "Project kickoff", Kickoff) + "</body></html>"),
             ExportFixture.Mail("M4", "Bob Brown", "bob@example.com", "carol@example.com", "Lunch", "2026-03-03T12:00:00", "<html><body><div>Lunch on Friday?</div></body></html>"),
             ExportFixture.Mail("M5", "Dan Black", "dan@example.com", "carol@example.com", "Budget", "2026-03-04T08:00:00", "<html><body><div>Budget attached.</div></body></html>", "budget.csv"),
-            ExportFixture.Mail("M6", "Erin Gray", "erin@example.com", "carol@example.com", "Report", "2026-03-05T16:00:00", "<html><body><div>Report attached.</div></body></html>", "report.txt", "notes.txt"));
+            ExportFixture.Mail("M6", "Erin Gray", "erin@example.com", "carol@example.com", "Report", "2026-03-05T16:00:00", "<html><body><div>Report attached.</div></body></html>", "report.txt", "notes.txt"),
+            ExportFixture.Mail("M7", "Erin Gray", "erin@example.com", "carol@example.com", "Notes", "2026-03-06T10:00:00", "<html><body><div>Notes attached.</div></body></html>", "reports\\summary.txt", "notes 1.txt", "notes (1).txt"));
 
         private readonly Utils.ShowSaveFileDialogHandler saveDialog = Utils.ShowSaveFileDialog;
 
@@ -142,6 +143,24 @@ namespace Tests.Library
             saved.LoadXml(ReadShared(file));
             Assert.Equal(folder + "//" + mht, ((XmlElement)saved.SelectSingleNode("//Cell[@Row='2' and @Column='7']")).GetAttribute("Link"));
             Assert.Equal(folder + "//notes.txt", ((XmlElement)saved.SelectSingleNode("//Cell[@Row='2' and @Column='11']")).GetAttribute("Link"));
+        }
+
+        [Fact]
+        public void AttachmentNamesAreCleanedBeforeTheyAreCheckedSoEachFileStaysInTheFolderUnderItsOwnName()
+        {
+            box.Set("Download Attachment", true);
+            BackgroundWorker worker;
+            DoWorkEventArgs e = ExportFixture.Work(out worker);
+            ExportMail.Export(worker, e, box.Select("M7"), ExportFixture.Method(5), "", true);
+
+            Excel.Workbook workbook;
+            string[][] sheet = ExportFixture.Read(box.Workbooks().Single(), out workbook).Single().Value;
+            string folder = box.SaveFolder + workbook.Keywords;
+
+            Assert.Equal("content of reports\\summary.txt", File.ReadAllText(Path.Combine(folder, "reports summary.txt")));
+            Assert.Equal("content of notes 1.txt", File.ReadAllText(Path.Combine(folder, "notes 1.txt")));
+            Assert.Equal("content of notes (1).txt", File.ReadAllText(Path.Combine(folder, "notes 1 v1.txt")));
+            Assert.Equal(new[] { "reports summary.txt", "notes 1.txt", "notes 1 v1.txt" }, sheet[1].Skip(9).Take(3));
         }
 
         private static string ReadShared(string file)
