@@ -17,6 +17,7 @@ namespace ReplyEmailsExcelAddin
 		public bool sort_b = false;
 		private Utils.ColumnType type;
 		int col;
+		private readonly DateTime now = DateTime.Now;
 		public AdvTreeItemComparer()
 		{
 			col = 0;
@@ -33,24 +34,16 @@ namespace ReplyEmailsExcelAddin
             string string_x = ((Node)x).Cells[col].TagString;
             string string_y = ((Node)y).Cells[col].TagString;
 
-            // Never returns 0: equal dates give 1 in either direction.
+            // Equal dates give 0 in either direction.
             if (type == Utils.ColumnType.DateTime)
             {
                 DateTime dateTime_x = GetDate(string_x);
                 DateTime dateTime_y = GetDate(string_y);
                 if (sort_b)
                 {
-                    if (dateTime_x >= dateTime_y)
-                    {
-                        return 1;
-                    }
-                    return -1;
+                    return DateTime.Compare(dateTime_x, dateTime_y);
                 }
-                if (dateTime_y >= dateTime_x)
-                {
-                    return 1;
-                }
-                return -1;
+                return DateTime.Compare(dateTime_y, dateTime_x);
             }
 
             if (sort_b)
@@ -66,9 +59,9 @@ namespace ReplyEmailsExcelAddin
 
         private DateTime GetDate(string value)
         {
-            // Empty or unparsable text becomes the current time, so such nodes sort with the
-            // newest dates.
-            DateTime dateTime = DateTime.Now;
+            // Empty or unparsable text becomes the time the comparer was made, the same for every
+            // such node, so they sort with the newest dates.
+            DateTime dateTime = now;
             if(value!= null && value.Length>0)
             {
                 try

@@ -37,6 +37,7 @@ namespace ReplyEmailsExcelAddin
         {
             int failedCount = 0; //输出异常数量
             int successfulCount = 0; //输出发送成功数量
+            OutlookSecurityManager outlookSecurityManager = null;
 
             try
             {
@@ -45,9 +46,9 @@ namespace ReplyEmailsExcelAddin
                 if (participantdoc != null && participantAndEmailMap != null)
                 {
                     application = new Microsoft.Office.Interop.Outlook.ApplicationClass();
-                    OutlookSecurityManager outlookSecurityManager = new OutlookSecurityManagerClass();
+                    outlookSecurityManager = new OutlookSecurityManagerClass();
                     // Suppresses Outlook object model security prompts for the automated sends
-                    // below; switched back on after the loop.
+                    // below; switched back on in finally, however the run ends.
                     outlookSecurityManager.ConnectTo(application);
                     outlookSecurityManager.DisableOOMWarnings = true;
 
@@ -89,11 +90,13 @@ namespace ReplyEmailsExcelAddin
                                     if (!isEmpty)
                                     {
                                         Worksheet localWorksheet = workbook.Worksheets[sheetIndex] as Worksheet;
-                                        // Column 9 holds the custom text. An empty cell gives a
-                                        // null Value2, and ToString then throws outside the
-                                        // per-send try, ending the run.
+                                        // Column 9 holds the custom text. An empty cell keeps the
+                                        // default text.
                                         Range range = localWorksheet.get_Range(localWorksheet.Cells[Convert.ToInt16(rowIndex), 9], localWorksheet.Cells[Convert.ToInt16(rowIndex), 9]);
-                                        content = range.Value2.ToString();
+                                        if (range.Value2 != null)
+                                        {
+                                            content = range.Value2.ToString();
+                                        }
                                     }
                                     // Subjects are looked up trimmed and lower-cased, so the map
                                     // must store them in that form.
@@ -115,7 +118,6 @@ namespace ReplyEmailsExcelAddin
                             }
                         }
                     }
-                    outlookSecurityManager.DisableOOMWarnings = false;
                 }
                 return count;
             }
@@ -125,6 +127,10 @@ namespace ReplyEmailsExcelAddin
             }
             finally
             {
+                if (outlookSecurityManager != null)
+                {
+                    outlookSecurityManager.DisableOOMWarnings = false;
+                }
                 OnSendEmailCompleteRaise(failedCount, successfulCount);
             }
         }

@@ -206,7 +206,15 @@ namespace ReplyEmailsExcelAddin
 					{
 						thread.Suspend();
 					}
-					thread.Abort();
+					try
+					{
+						thread.Abort();
+					}
+					catch (ThreadStateException)
+					{
+						// A suspended thread takes the abort once it is resumed.
+						thread.Resume();
+					}
 				}
 				if(IsSendEmail)
 				{

@@ -99,6 +99,27 @@ namespace Tests.ReplyAddin
             Assert.Null(((Excel.Range)sheet.Cells[2, 1]).Value2);
         }
 
+        [Fact]
+        public void ARowWhoseReplyTextIsGoneBeforeSendingGetsTheDefaultText()
+        {
+            List<Participant> people = Participants.Read(workbook, Map("ParticipantMap.xml"));
+            people.Single(p => p.Address == "bob@example.com").Chosen = true;
+            XmlDocument participantDoc = Participants.ToDocument(people);
+            ((Excel.Range)sheet.Cells[2, 9]).Value2 = null;
+            RepliedEmails replies = new RepliedEmails();
+            SendEmailCompleteEventArgs totals = null;
+            replies.SendEmailStartEventHandler += (s, e) => { };
+            replies.SendEmailStepEventHandler += (s, e) => { };
+            replies.SendEmailCompleteEventHandler += (s, e) => totals = e;
+
+            replies.ReplyEmails(participantDoc, Map("ParticipantAndEmailMap.xml"), "Default text.", workbook);
+
+            XmlDocument mailbox = new XmlDocument();
+            mailbox.Load(box.MailboxPath);
+            Assert.Equal(1, totals.SuccessfullTotal);
+            Assert.Contains("Hi&nbsp;Bob Brown,<br><br>Default text.", mailbox.SelectSingleNode("/Mailbox/Folder[@Type='SentMail']/Mail/HTMLBody").InnerText);
+        }
+
         private static Node Person(string name, string date)
         {
             Node node = new Node();
@@ -124,6 +145,9 @@ namespace Tests.ReplyAddin
             // A missing date counts as now, the newest.
             Assert.Equal(new[] { "Alice", "bob", "dan", "carol" }, Sorted(new AdvTreeItemComparer(1, true, ReplyEmailsExcelAddin.Utils.ColumnType.DateTime)));
             Assert.Equal(new[] { "carol", "dan", "bob", "Alice" }, Sorted(new AdvTreeItemComparer(1, false, ReplyEmailsExcelAddin.Utils.ColumnType.DateTime)));
+            // The same date, and two missing ones, compare equal either way round.
+            AdvTreeItemComparer byDate = new AdvTreeItemComparer(1, false, ReplyEmailsExcelAddin.Utils.ColumnType.DateTime);
+            Assert.Equal(new[] { 0, 0, 0 }, new[] { byDate.Compare(Person("a", "2026-03-06 14:10"), Person("b", "2026-03-06 14:10")), byDate.Compare(Person("b", "2026-03-06 14:10"), Person("a", "2026-03-06 14:10")), byDate.Compare(Person("a", ""), Person("b", "")) });
         }
     }
 }
