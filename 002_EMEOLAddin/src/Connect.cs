@@ -339,7 +339,7 @@ namespace EMEOLAddin
           try
           {
             this.menuAbout.Delete(true);
-            this.menuHelp = null;
+            this.menuAbout = null;
           }
           catch
           {

@@ -55,10 +55,12 @@ namespace EMEOLAddin
 			{		
 				stdole.IPictureDisp pic = null;
 				// The icon is passed through an ImageList so it comes back as an Image that AxHost
-				// can convert.
-				ImageList imageList = new ImageList();
-				imageList.Images.Add(icon);
-				pic = ConvertImage.Convert(imageList.Images[0]);
+				// can convert. The ImageList is released once the picture is made.
+				using (ImageList imageList = new ImageList())
+				{
+					imageList.Images.Add(icon);
+					pic = ConvertImage.Convert(imageList.Images[0]);
+				}
 				return pic;
 			}
 			catch

@@ -56,8 +56,10 @@ namespace EMEOLAddin
         {
             try
             {
-                frmLicense frmlicense = new frmLicense();
-                frmlicense.ShowDialog();
+                using (frmLicense frmlicense = new frmLicense())
+                {
+                    frmlicense.ShowDialog();
+                }
             }
             catch (Exception exc)
             {
