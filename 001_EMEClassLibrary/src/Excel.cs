@@ -523,7 +523,7 @@ namespace EMEClassLibrary
 
                         currentProcess++;
                         // Progress is scaled to 90 percent here; saving reports the rest.
-                        progressPercentage = (float)currentProcess / totalProcess * 90;
+                        progressPercentage = currentProcess / totalProcess * 90;
                         Utils.ReportProgress(exportBackgroundWorker,
                                              Convert.ToInt16(progressPercentage),
                                              String.Format(Utils.GetMessage("message006"), sheetName),
@@ -2199,7 +2199,7 @@ namespace EMEClassLibrary
                         }
 
                         currentProcess++;
-                        progressPercentage = (float)currentProcess / totalProcess * 90;
+                        progressPercentage = currentProcess / totalProcess * 90;
                         Utils.ReportProgress(exportBackgroundWorker,
                                              Convert.ToInt16(progressPercentage),
                                              String.Format(Utils.GetMessage("message006"), sheetName),
@@ -2521,7 +2521,7 @@ namespace EMEClassLibrary
                             currentProcess++;
                             // Progress runs up to 90 percent here; the saving stage reports 90 to
                             // 98.
-                            progressPercentage = (float)currentProcess / (float)totalProcess * 90;
+                            progressPercentage = currentProcess / totalProcess * 90;
                             Utils.ReportProgress(exportBackgroundWorker,
                                                  Convert.ToInt16(progressPercentage),
                                                  String.Format(Utils.GetMessage("message006"), tempSheetName),
@@ -2558,7 +2558,7 @@ namespace EMEClassLibrary
                             order);
 
                             currentProcess++;
-                            progressPercentage = (float)currentProcess / (float)totalProcess * 90;
+                            progressPercentage = currentProcess / totalProcess * 90;
                             Utils.ReportProgress(exportBackgroundWorker,
                                                  Convert.ToInt16(progressPercentage),
                                                  String.Format(Utils.GetMessage("message006"), tempSheetName),
@@ -3437,7 +3437,7 @@ namespace EMEClassLibrary
                             order);
 
                         currentProcess++;
-                        progressPercentage = (float)currentProcess / (float)totalProcess * 90;
+                        progressPercentage = currentProcess / totalProcess * 90;
                         Utils.ReportProgress(exportBackgroundWorker,
                                              Convert.ToInt16(progressPercentage),
                                              String.Format(Utils.GetMessage("message006"), tempSheetName),
@@ -3473,7 +3473,7 @@ namespace EMEClassLibrary
                             order);
 
                             currentProcess++;
-                            progressPercentage = (float)currentProcess / (float)totalProcess * 90;
+                            progressPercentage = currentProcess / totalProcess * 90;
                             Utils.ReportProgress(exportBackgroundWorker,
                                                  Convert.ToInt16(progressPercentage),
                                                  String.Format(Utils.GetMessage("message006"), tempSheetName),
@@ -3510,7 +3510,7 @@ namespace EMEClassLibrary
                                 order);
 
                             currentProcess++;
-                            progressPercentage = (float)currentProcess / (float)totalProcess * 90;
+                            progressPercentage = currentProcess / totalProcess * 90;
                             Utils.ReportProgress(exportBackgroundWorker,
                                                  Convert.ToInt16(progressPercentage),
                                                  String.Format(Utils.GetMessage("message006"), tempSheetName),
@@ -3592,7 +3592,7 @@ namespace EMEClassLibrary
             {
                 string result = ".xls";
                 // The registry value picks the extension; any value other than XLS gives ".csv".
-                int excelType = (int)Utils.GetCurrentUserRegisterValue(@"Software\ZenmeNex\ELMExportPro", "ExcelType", (Enums.ExcelType)Enums.ExcelType.XLS);
+                int excelType = (int)Utils.GetCurrentUserRegisterValue(@"Software\ZenmeNex\ELMExportPro", "ExcelType", Enums.ExcelType.XLS);
                 if (excelType == (int)Enums.ExcelType.XLS)
                 {
                     result = ".xls";
@@ -3873,10 +3873,10 @@ namespace EMEClassLibrary
         private static string SaveExcelXML(BackgroundWorker exportBackgroundWorker, DoWorkEventArgs e, Microsoft.Office.Interop.Excel.Workbook workbook, string excelSaveFileName, bool promptOverwrite, bool verifySaveFileName)
         {
             Utils.ReportProgress(exportBackgroundWorker,
-                                 (int)90,
+                                 90,
                                  Utils.GetMessage("message007"),
                                  "");
-            Enums.ExcelType excelType = (Enums.ExcelType)Utils.GetCurrentUserRegisterValue(@"Software\ZenmeNex\ELMExportPro", "ExcelType", (Enums.ExcelType)Enums.ExcelType.XLS);
+            Enums.ExcelType excelType = (Enums.ExcelType)Utils.GetCurrentUserRegisterValue(@"Software\ZenmeNex\ELMExportPro", "ExcelType", Enums.ExcelType.XLS);
             if (verifySaveFileName)
             {
                 excelSaveFileName = Utils.invokeMethod.Invoke(Utils.ShowSaveFileDialog, new object[] { excelSaveFileName, excelType }).ToString();
@@ -3904,7 +3904,7 @@ namespace EMEClassLibrary
                         File.Delete(excelSaveFileName);
                     }
                     // Choosing No opens the save dialog so that a different name can be picked.
-                    if (Convert.ToString(dialogResult.DialogResult) == Convert.ToString(DialogResult.No))
+                    if (dialogResult.DialogResult == DialogResult.No)
                     {
                         excelSaveFileName = Utils.invokeMethod.Invoke(Utils.ShowSaveFileDialog, new object[] { excelSaveFileName, excelType }).ToString();
                         if (excelSaveFileName == "")
@@ -3964,11 +3964,11 @@ namespace EMEClassLibrary
             }
             
             Utils.ReportProgress(exportBackgroundWorker,
-                                 (int)95,
+                                 95,
                                  Utils.GetMessage("message007"),
                                  "");
             Utils.ReportProgress(exportBackgroundWorker,
-                                 (int)98,
+                                 98,
                                  Utils.GetMessage("message007"),
                                  "");
 

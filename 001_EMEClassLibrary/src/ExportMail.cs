@@ -439,7 +439,7 @@ namespace EMEClassLibrary
                         currentProcess = (processNumber / totalNumber) * 100;
                         // The status text shows "processed/total" using the float counters, for
                         // example 3/12.
-                        Utils.ReportProgress(exportBackgroundWorker, (int)System.Convert.ToInt16(currentProcess), subject, Utils.GetMessage("message003") + processNumber.ToString() + "/" + totalNumber.ToString());
+                        Utils.ReportProgress(exportBackgroundWorker, System.Convert.ToInt16(currentProcess), subject, Utils.GetMessage("message003") + processNumber.ToString() + "/" + totalNumber.ToString());
 
                     }
                 }
@@ -564,7 +564,7 @@ namespace EMEClassLibrary
                         #endregion
                         // The percentage is based on every item in the list, mails or not.
                         currentProcess = (processNumber / totalNumber) * 100;
-                        Utils.ReportProgress(exportBackgroundWorker, (int)System.Convert.ToInt16(currentProcess), subject, Utils.GetMessage("message003") + processNumber.ToString() + "/" + totalNumber.ToString());
+                        Utils.ReportProgress(exportBackgroundWorker, System.Convert.ToInt16(currentProcess), subject, Utils.GetMessage("message003") + processNumber.ToString() + "/" + totalNumber.ToString());
 
                     }
                 }

@@ -375,7 +375,7 @@ namespace EMEClassLibrary
         private void InitExcelType()
         {
             // A missing value defaults to XLS; any other stored value selects CSV.
-            int iEcelType = (int)((Enums.ExcelType)Utils.GetCurrentUserRegisterValue(@"Software\ZenmeNex\ELMExportPro", "ExcelType", (int)Enums.ExcelType.XLS));
+            int iEcelType = (int)Utils.GetCurrentUserRegisterValue(@"Software\ZenmeNex\ELMExportPro", "ExcelType", (int)Enums.ExcelType.XLS);
             if (iEcelType == (int)Enums.ExcelType.XLS)
             {
                 rdbxlsType.Checked = true;
