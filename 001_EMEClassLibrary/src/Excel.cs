@@ -270,7 +270,7 @@ namespace EMEClassLibrary
                         // Mode 1 splits one mail into its quoted parts. Thread mails read their
                         // parts from a cached thread file; the others are split from the body on
                         // the spot.
-                        if (exportMode == 1)
+                        if (exportMode == (int)Enums.EmailExportMode.ManualExport)
                         {
                             string easyMailCombinePreErrorMsg = "";
                             Utils.AEMInfo aemInfo = new Utils.AEMInfo();
@@ -1956,7 +1956,7 @@ namespace EMEClassLibrary
                             }
                         }
 
-                        if (exportMode == 1)
+                        if (exportMode == (int)Enums.EmailExportMode.ManualExport)
                         {
                             string easyMailCombinePreErrorMsg = "";
                             Utils.AEMInfo aemInfo = new Utils.AEMInfo();

@@ -26,11 +26,11 @@ namespace EMEClassLibrary
                     // into one workbook, and mode 2 writes one workbook per thread. Modes 1 and 5
                     // let Excel.Save work on the raw selection. Any other mode writes nothing, and
                     // the finally block still decides what happens to Excel.
-                    if (exportDialogResult.ExportMode == 0 || exportDialogResult.ExportMode == 2)//Export Mails as Separate Threads
+                    if (exportDialogResult.ExportMode == (int)Enums.EmailExportMode.EmailExportSmart || exportDialogResult.ExportMode == (int)Enums.EmailExportMode.EmailExportSmartMultiFile)//Export Mails as Separate Threads
                     {
                         System.Collections.Generic.Dictionary<string, Utils.ThreadInfo> dictThread = new System.Collections.Generic.Dictionary<string, Utils.ThreadInfo>();
                         dictThread = AnalysisEmail(exportBackgroundWorker, e, OlSelection, workingFolder, isActived);
-                        if (exportDialogResult.ExportMode == 0)
+                        if (exportDialogResult.ExportMode == (int)Enums.EmailExportMode.EmailExportSmart)
                         {
                             excelFile = Excel.Save(exportBackgroundWorker, e, excelApp, Enums.ExcelFormat.Excel2003, dictThread, true, exportDialogResult.Order);
                         }
@@ -56,7 +56,7 @@ namespace EMEClassLibrary
                             }
                         }
                     }
-                    else if (exportDialogResult.ExportMode == 1 || exportDialogResult.ExportMode == 5)//Export Mails as One ExcelFile
+                    else if (exportDialogResult.ExportMode == (int)Enums.EmailExportMode.ManualExport || exportDialogResult.ExportMode == (int)Enums.EmailExportMode.OneFilePerMail)//Export Mails as One ExcelFile
                     {
                         excelFile = Excel.Save(exportBackgroundWorker, e, excelApp, Enums.ExcelFormat.Excel2003, OlSelection, workingFolder, isActived, exportDialogResult.Order, exportDialogResult.ExportMode);
                     }
@@ -119,11 +119,11 @@ namespace EMEClassLibrary
                     Utils.CreateExcel(ref excelApp);
                     // Same mode rules as the Selection overload: 0 gives one workbook, 2 gives one
                     // workbook per thread, and 1 and 5 give a single file built from the list.
-                    if (exportDialogResult.ExportMode == 0 || exportDialogResult.ExportMode == 2)//Export Mails as Separate Threads
+                    if (exportDialogResult.ExportMode == (int)Enums.EmailExportMode.EmailExportSmart || exportDialogResult.ExportMode == (int)Enums.EmailExportMode.EmailExportSmartMultiFile)//Export Mails as Separate Threads
                     {
                         System.Collections.Generic.Dictionary<string, Utils.ThreadInfo> dictThread = new System.Collections.Generic.Dictionary<string, Utils.ThreadInfo>();
                         dictThread = AnalysisEmail(exportBackgroundWorker, e, selection, workingFolder);
-                        if (exportDialogResult.ExportMode == 0)
+                        if (exportDialogResult.ExportMode == (int)Enums.EmailExportMode.EmailExportSmart)
                         {
                             excelFile = Excel.Save(exportBackgroundWorker, e, excelApp, Enums.ExcelFormat.Excel2003, dictThread, true, exportDialogResult.Order);
                         }
@@ -147,7 +147,7 @@ namespace EMEClassLibrary
                             }
                         }
                     }
-                    else if (exportDialogResult.ExportMode == 1 || exportDialogResult.ExportMode == 5)//Export Mails as One ExcelFile
+                    else if (exportDialogResult.ExportMode == (int)Enums.EmailExportMode.ManualExport || exportDialogResult.ExportMode == (int)Enums.EmailExportMode.OneFilePerMail)//Export Mails as One ExcelFile
                     {
                         excelFile = Excel.Save(exportBackgroundWorker, e, excelApp, Enums.ExcelFormat.Excel2003, selection, workingFolder, exportDialogResult.Order, exportDialogResult.ExportMode);
                     }
