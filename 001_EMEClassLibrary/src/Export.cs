@@ -31,8 +31,7 @@ namespace EMEClassLibrary
 				}
 
                 //do export
-                ExportBackgroundWorker ExportThrd = null;
-                ExportThrd = new ExportBackgroundWorker();
+                ExportBackgroundWorker ExportThrd = new ExportBackgroundWorker();
                 ExportThrd.DoExport(ExportMode, messageAddRow, workingFolder, storeID, emailType);
             }
             catch
@@ -66,8 +65,7 @@ namespace EMEClassLibrary
 
                 //do export
 
-                ExportBackgroundWorker ExportThrd = null;
-                ExportThrd = new ExportBackgroundWorker();
+                ExportBackgroundWorker ExportThrd = new ExportBackgroundWorker();
 
                 // Argument order differs from the other overload: storeID comes before
                 // workingFolder here.

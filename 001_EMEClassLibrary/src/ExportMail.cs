@@ -28,8 +28,7 @@ namespace EMEClassLibrary
                     // the finally block still decides what happens to Excel.
                     if (exportDialogResult.ExportMode == (int)Enums.EmailExportMode.EmailExportSmart || exportDialogResult.ExportMode == (int)Enums.EmailExportMode.EmailExportSmartMultiFile)//Export Mails as Separate Threads
                     {
-                        System.Collections.Generic.Dictionary<string, Utils.ThreadInfo> dictThread = new System.Collections.Generic.Dictionary<string, Utils.ThreadInfo>();
-                        dictThread = AnalysisEmail(exportBackgroundWorker, e, OlSelection, workingFolder, isActived);
+                        System.Collections.Generic.Dictionary<string, Utils.ThreadInfo> dictThread = AnalysisEmail(exportBackgroundWorker, e, OlSelection, workingFolder, isActived);
                         if (exportDialogResult.ExportMode == (int)Enums.EmailExportMode.EmailExportSmart)
                         {
                             excelFile = Excel.Save(exportBackgroundWorker, e, excelApp, Enums.ExcelFormat.Excel2003, dictThread, true, exportDialogResult.Order);
@@ -121,8 +120,7 @@ namespace EMEClassLibrary
                     // workbook per thread, and 1 and 5 give a single file built from the list.
                     if (exportDialogResult.ExportMode == (int)Enums.EmailExportMode.EmailExportSmart || exportDialogResult.ExportMode == (int)Enums.EmailExportMode.EmailExportSmartMultiFile)//Export Mails as Separate Threads
                     {
-                        System.Collections.Generic.Dictionary<string, Utils.ThreadInfo> dictThread = new System.Collections.Generic.Dictionary<string, Utils.ThreadInfo>();
-                        dictThread = AnalysisEmail(exportBackgroundWorker, e, selection, workingFolder);
+                        System.Collections.Generic.Dictionary<string, Utils.ThreadInfo> dictThread = AnalysisEmail(exportBackgroundWorker, e, selection, workingFolder);
                         if (exportDialogResult.ExportMode == (int)Enums.EmailExportMode.EmailExportSmart)
                         {
                             excelFile = Excel.Save(exportBackgroundWorker, e, excelApp, Enums.ExcelFormat.Excel2003, dictThread, true, exportDialogResult.Order);
@@ -207,9 +205,8 @@ namespace EMEClassLibrary
                 try
                 {
                     Utils.CreateExcel(ref excelApp);
-                    System.Collections.Generic.Dictionary<string, Utils.ThreadInfo> dictThread = new System.Collections.Generic.Dictionary<string, Utils.ThreadInfo>();
                     // Append always works on thread groups, whatever the dialog mode.
-                    dictThread = AnalysisEmail(exportBackgroundWorker, e, OlSelection, workingFolder, isActived);
+                    System.Collections.Generic.Dictionary<string, Utils.ThreadInfo> dictThread = AnalysisEmail(exportBackgroundWorker, e, OlSelection, workingFolder, isActived);
                     Excel.Append(exportBackgroundWorker, e, excelApp, Enums.ExcelFormat.Excel2003, dictThread, appendDialogResult);
                 }
                 catch
@@ -256,10 +253,9 @@ namespace EMEClassLibrary
                 try
                 {
                     Utils.CreateExcel(ref excelApp);
-                    System.Collections.Generic.Dictionary<string, Utils.ThreadInfo> dictThread = new System.Collections.Generic.Dictionary<string, Utils.ThreadInfo>();
                     // Same as the Selection overload: the list is grouped into threads before
                     // appending.
-                    dictThread = AnalysisEmail(exportBackgroundWorker, e, selection, workingFolder);
+                    System.Collections.Generic.Dictionary<string, Utils.ThreadInfo> dictThread = AnalysisEmail(exportBackgroundWorker, e, selection, workingFolder);
                     Excel.Append(exportBackgroundWorker, e, excelApp, Enums.ExcelFormat.Excel2003, dictThread, appendDialogResult);
                 }
                 catch

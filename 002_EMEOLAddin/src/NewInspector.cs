@@ -151,8 +151,6 @@ namespace EMEOLAddin
 				ArrayList ItemsList = new ArrayList();
 				// Only the item open in this inspector is exported, wrapped as a one-element list.
 				ItemsList.Add(olInspector.CurrentItem);
-
-				object selectedObject = olInspector.CurrentItem;
         // Unlike the export handler, errors here are rethrown rather than shown.
         Export.DoExport(ItemsList, ExportMode.MailAppend, Path.GetTempPath(), mStoreID);
       }
@@ -171,8 +169,6 @@ namespace EMEOLAddin
 			{ 
 				ArrayList ItemsList = new ArrayList();
 				ItemsList.Add(olInspector.CurrentItem);
-
-				object selectedObject = olInspector.CurrentItem;
         // mStoreID is the store of the explorer's folder at the moment the inspector opened, as
         // set by the owner.
         Export.DoExport(ItemsList, ExportMode.EmailOneRow, Path.GetTempPath(), mStoreID);
