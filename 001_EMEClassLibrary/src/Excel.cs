@@ -1441,7 +1441,7 @@ namespace EMEClassLibrary
         {
             try
             {
-                bool flag = false;
+                bool isLater = false;
                 if (email != null)
                 {
                     try
@@ -1449,7 +1449,7 @@ namespace EMEClassLibrary
                         DateTime oldEmailDateTime = Convert.ToDateTime(email.Attributes["Date"].Value);
                         if (oldEmailDateTime > receiveTime)
                         {
-                            flag = true;
+                            isLater = true;
                         }
                     }
                     catch (Exception ex)
@@ -1457,7 +1457,7 @@ namespace EMEClassLibrary
                         mlogger.Error(ex.Message, ex);
                     }
                 }
-                return flag;
+                return isLater;
             }
             catch
             {

@@ -68,8 +68,8 @@ namespace EMEOLAddin
 		/// </summary>
 		private void olInspector_InspectorEvents_Event_Close()
 		{
-			CloseInspectorEventArg ex = new CloseInspectorEventArg(id);
-			OnCloseInspectorRaised(ex);
+			CloseInspectorEventArg args = new CloseInspectorEventArg(id);
+			OnCloseInspectorRaised(args);
 		}
     /// <summary>
     /// Close inspector event

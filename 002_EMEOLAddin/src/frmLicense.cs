@@ -176,16 +176,15 @@ namespace EMEOLAddin
 			{
 				int i= 0;
 				Graphics g = e.Graphics;
-				// Despite its name, this holds the height of one text line in the printer's units.
-				// The number of lines that fit is the margin height divided by it, e.g. 900 / 18 =
-				// 50 lines per page.
-				float LinesPerPage = LcienseTextBox.Font.GetHeight(g); 
+				// The height of one text line in the printer's units. The number of lines that fit is
+				// the margin height divided by it, e.g. 900 / 18 = 50 lines per page.
+				float lineHeight = LcienseTextBox.Font.GetHeight(g); 
 				int j;
 				Rectangle r = e.MarginBounds;
 				// The loop stops at whichever comes first: the page is full or the text runs out.
-				for(j = (int)(r.Height / LinesPerPage); i < j && printLineIndex < LcienseTextBox.Lines.Length; i++, printLineIndex++) 
+				for(j = (int)(r.Height / lineHeight); i < j && printLineIndex < LcienseTextBox.Lines.Length; i++, printLineIndex++) 
 				{
-					g.DrawString(LcienseTextBox.Lines[printLineIndex], LcienseTextBox.Font, Brushes.Black, e.MarginBounds.X, e.MarginBounds.Y + (LinesPerPage * i)) ;
+					g.DrawString(LcienseTextBox.Lines[printLineIndex], LcienseTextBox.Font, Brushes.Black, e.MarginBounds.X, e.MarginBounds.Y + (lineHeight * i)) ;
 				}		
 				// Setting HasMorePages makes PrintDocument raise PrintPage again for the following
 				// page.

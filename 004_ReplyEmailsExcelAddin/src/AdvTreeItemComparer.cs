@@ -8,13 +8,12 @@ using DevComponents.DotNetBar;
 namespace ReplyEmailsExcelAddin
 {
 	/// <summary>
-	/// Orders AdvTree nodes by the TagString of cell col; sort_b true gives ascending order, false
-	/// descending.
+	/// Orders AdvTree nodes by the TagString of cell col, in ascending or descending order.
 	/// </summary>
 	internal class AdvTreeItemComparer : IComparer 
 	{
 		public SortOrder order = SortOrder.Ascending;
-		public bool sort_b = false;
+		public bool ascending = false;
 		private Utils.ColumnType type;
 		int col;
 		private readonly DateTime now = DateTime.Now;
@@ -22,10 +21,10 @@ namespace ReplyEmailsExcelAddin
 		{
 			col = 0;
 		}
-		public AdvTreeItemComparer(int column, bool sort, Utils.ColumnType columnType)
+		public AdvTreeItemComparer(int column, bool sortAscending, Utils.ColumnType columnType)
 		{
 			col = column;
-			sort_b = sort;
+			ascending = sortAscending;
 			type = columnType;
 		}
 
@@ -39,14 +38,14 @@ namespace ReplyEmailsExcelAddin
             {
                 DateTime dateTime_x = GetDate(string_x);
                 DateTime dateTime_y = GetDate(string_y);
-                if (sort_b)
+                if (ascending)
                 {
                     return DateTime.Compare(dateTime_x, dateTime_y);
                 }
                 return DateTime.Compare(dateTime_y, dateTime_x);
             }
 
-            if (sort_b)
+            if (ascending)
             {
                 // Case-insensitive comparison under the current culture.
                 return String.Compare(string_x, string_y, true);

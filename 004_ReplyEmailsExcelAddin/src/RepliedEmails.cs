@@ -148,13 +148,13 @@ namespace ReplyEmailsExcelAddin
                 {
                     if (address.Length > 0)
                     {
-                        string[] str1 = address.Split(new char[] { '@' });
-                        alias = str1[0];
+                        string[] parts = address.Split(new char[] { '@' });
+                        alias = parts[0];
                     }
                     else
                     {
-                        string[] str2 = address.Split(new char[] { '@' });
-                        alias = str2[0];
+                        string[] parts = address.Split(new char[] { '@' });
+                        alias = parts[0];
                     }
                 }
                 result = alias;
@@ -424,10 +424,10 @@ namespace ReplyEmailsExcelAddin
             {
                 if (body != null && imageMap!=null)
                 {
-                    string[] s = imageMap.Split(';');
-                    for (int i = 0; i < s.Length; i+=2)
+                    string[] entries = imageMap.Split(';');
+                    for (int i = 0; i < entries.Length; i+=2)
                     {
-                        body = Regex.Replace(body, s[i + 1], s[i]);
+                        body = Regex.Replace(body, entries[i + 1], entries[i]);
                     }
                 }
                 return body;
@@ -579,8 +579,8 @@ namespace ReplyEmailsExcelAddin
             try
             {
                 SendEmailEventArgs args = new SendEmailEventArgs(subject, step, count);
-                EventHandler<SendEmailEventArgs> arg = this.SendEmailStepEventHandler;
-                arg(this, args);
+                EventHandler<SendEmailEventArgs> handler = this.SendEmailStepEventHandler;
+                handler(this, args);
             }
             catch
             {
@@ -593,8 +593,8 @@ namespace ReplyEmailsExcelAddin
             try
             {
                 SendEmailEventArgs args = new SendEmailEventArgs(count);
-                EventHandler<SendEmailEventArgs> arg = this.SendEmailStartEventHandler;
-                arg(this, args);
+                EventHandler<SendEmailEventArgs> handler = this.SendEmailStartEventHandler;
+                handler(this, args);
             }
             catch
             {
@@ -607,8 +607,8 @@ namespace ReplyEmailsExcelAddin
             try
             {
                 SendEmailCompleteEventArgs args = new SendEmailCompleteEventArgs(failedCount, successfulCount);
-                EventHandler<SendEmailCompleteEventArgs> arg = this.SendEmailCompleteEventHandler;
-                arg(this, args);
+                EventHandler<SendEmailCompleteEventArgs> handler = this.SendEmailCompleteEventHandler;
+                handler(this, args);
             }
             catch
             {

@@ -88,7 +88,7 @@ namespace ReplyEmailsExcelAddin
 			this.MinimizeBox = false;
 			this.Name = "frmProgressBar";
 			this.ShowIcon = false;
-			this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.Form1_FormClosing);
+			this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.frmProgressBar_FormClosing);
 			this.ResumeLayout(false);
 
 		}
@@ -175,7 +175,7 @@ namespace ReplyEmailsExcelAddin
 			}
 		}
 
-		private void Form1_FormClosing(object sender, System.Windows.Forms.FormClosingEventArgs e)
+		private void frmProgressBar_FormClosing(object sender, System.Windows.Forms.FormClosingEventArgs e)
 		{
 		}
 
@@ -186,8 +186,8 @@ namespace ReplyEmailsExcelAddin
 				SendEmailEventArgs args = new SendEmailEventArgs(progressBar.Value);
 				// Raised without a null check; with no subscriber the call throws, and the empty
 				// catch in btnCancel_Click hides it.
-				EventHandler<SendEmailEventArgs> arg = this.SendEmailCountEventHandler;
-				arg(this, args);
+				EventHandler<SendEmailEventArgs> handler = this.SendEmailCountEventHandler;
+				handler(this, args);
 			}
 			catch
 			{
