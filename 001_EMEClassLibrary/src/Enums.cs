@@ -8,7 +8,7 @@ namespace EMEClassLibrary
 		/// <summary>
 		/// Email thread types, independent of ExportMode.
 		/// </summary>
-		public enum EmailType {Normal, GarneVoThread, EasyCombineMailThread}// -- 3.2c
+		public enum EmailType {Normal, GarneVoThread, EasyCombineMailThread}
         /// <summary>
         /// Internal, so callers outside this library cannot pick spreadsheet type or format.
         /// </summary>
