@@ -335,9 +335,9 @@ namespace EMEClassLibrary
 
             try
             {
-                // A missing value falls back to 1. If the read fails, the Excel2003 default set
-                // above stays.
-                excelFormat = (Enums.ExcelFormat)Convert.ToInt16(Utils.GetCurrentUserRegisterValue(@"Software\ZenmeNex\ELMExportPro", "ExcelFormat", 1));
+                // A missing value falls back to Excel2007. If the read fails, the Excel2003
+                // default set above stays.
+                excelFormat = (Enums.ExcelFormat)Convert.ToInt16(Utils.GetCurrentUserRegisterValue(@"Software\ZenmeNex\ELMExportPro", "ExcelFormat", (int)Enums.ExcelFormat.Excel2007));
             }
             catch (Exception ex)
             {
@@ -569,7 +569,7 @@ namespace EMEClassLibrary
                 {
                     // On a read failure the error is logged and ExcelFormat keeps whatever value
                     // it already had.
-                    exportDialogResult.ExcelFormat = (Enums.ExcelFormat)Convert.ToInt16(Utils.GetCurrentUserRegisterValue(@"Software\ZenmeNex\ELMExportPro", "ExcelFormat", 1));
+                    exportDialogResult.ExcelFormat = (Enums.ExcelFormat)Convert.ToInt16(Utils.GetCurrentUserRegisterValue(@"Software\ZenmeNex\ELMExportPro", "ExcelFormat", (int)Enums.ExcelFormat.Excel2007));
                 }
                 catch (Exception ex)
                 {
